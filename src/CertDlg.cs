@@ -10,10 +10,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using LTDClient.Core.FAS.CertificateFilter;
 using LTDClient.Core.ClassExtensions;
-using LTDClient.Core.Models;
 using SBCustomCertStorage;
-using SBPDF;
-using SBPKCS12;
 using SBWinCertStorage;
 using SBX509;
 using LTDClient.Core.CustomUrlScheme.WebAPI;
@@ -21,10 +18,7 @@ using LTDClient.Core.FAS;
 using static LTDClient.Core.CertDlg.CertDlgOptions;
 using LTDClient.Core.HSM;
 using LTDClient.Core.HSMService;
-using static LTDClient.Core.StaticAppObjectDescriptor;
 using LTDClient.Core.Windows;
-using static LTDClient.Core.Holder.Mica.MicaSchemaHolder;
-using LTDClient.Core.Controls.SignOptionsPanel;
 
 namespace LTDClient.Core
 {

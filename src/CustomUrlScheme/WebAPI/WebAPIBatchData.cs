@@ -1,5 +1,4 @@
 using SBCustomCertStorage;
-using SBUtils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -10,8 +9,6 @@ using System.Threading;
 using System.Xml;
 using Constants.CustomUrlScheme;
 using LTDClient.Core.ClassExtensions;
-using LTDClient.Core.Device;
-using LTDClient.Core.Logging;
 
 namespace LTDClient.Core.CustomUrlScheme.WebAPI
 {
@@ -95,7 +92,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 			}
 			Log($"Image type: {ImageType}, source: {Util.StringValueOrNullStr(ImageSource)}");
 			DownloadImageFileIfNeeded();
-			XmlNodeList fieldNodes = task.GetElementsByTagName(Constants.FIELD_TAG);
+			XmlNodeList fieldNodes = task.GetElementsByTagName(Constants.BatchXmlTags.FIELD_TAG);
 			SignEmptyField = fieldNodes != null && fieldNodes.Count > 0;
 			if (SignEmptyField)
 			{
@@ -103,13 +100,13 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 			}
 
 
-			XmlElement visualText = task.GetFirstChildWithName(Constants.VISUAL_TEXT_TAG);
+			XmlElement visualText = task.GetFirstChildWithName(Constants.BatchXmlTags.VISUAL_TEXT_TAG);
 			if (visualText != null)
 			{
 				VisualTextData = new WebAPIVisualTextData(visualText);
 			}
 
-			XmlElement visualParams = task.GetFirstChildWithName(Constants.VISUAL_PARAMS_TAG);
+			XmlElement visualParams = task.GetFirstChildWithName(Constants.BatchXmlTags.VISUAL_PARAMS_TAG);
 			if (visualParams != null)
 			{
 				SetVisualParams(new WebAPIVisualParams(visualParams));
@@ -342,7 +339,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 						SigLogInfo.DetailedResult = WebAPIDetailedResult.BatchResultDone;
 						foreach (var previous in BatchTaskResults)
 						{
-							if (previous.Value != WebAPIDetailedResult.Success)
+							if (previous.Value != WebAPIDetailedResult.OK)
 							{
 								SigLogInfo.DetailedResult = WebAPIDetailedResult.BatchResultDoneWithErrors;
 								Log($"Batch limping because of Task { previous.Key } which resulted with {previous.Value}. Result is now { SigLogInfo.DetailedResult }");

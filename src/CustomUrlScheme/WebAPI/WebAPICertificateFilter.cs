@@ -1,9 +1,8 @@
 namespace LTDClient.Core.CustomUrlScheme.WebAPI
 {
-    using CertDlg;
+    using static LTDClient.Core.CertDlg;
     using LTDClient.Core.ClassExtensions;
     using LTDClient.Core.Properties;
-    using Logger2;
     using SBConstants;
     using SBRDN;
     using SBX509;
@@ -201,16 +200,16 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             string str = asDetailedString;
             if (!string.IsNullOrWhiteSpace(str))
             {
-                builder.AppendLine(Resources.WebAPICertFilter_Detail_SubjectTitle).AppendLine(str);
+                builder.AppendLine(Resources.WebAPICertFilter_Detail_Subject).AppendLine(str);
             }
             string str2 = this.Issuer?.GetAsDetailedString();
             if (!string.IsNullOrWhiteSpace(str2))
             {
-                builder.AppendLine(Resources.WebAPICertFilter_Detail_IssuerTitle).AppendLine(str2);
+                builder.AppendLine(Resources.WebAPICertFilter_Detail_Issuer).AppendLine(str2);
             }
             if (!string.IsNullOrWhiteSpace(this.RequiredSerial))
             {
-                builder.AppendLine(string.Format(Resources.WebAPICertFilter_Detail_Serial, this.RequiredSerial));
+                builder.AppendLine(string.Format(Resources.WebAPICertFilter_Detail_SerialNumber, this.RequiredSerial));
             }
             return builder.ToString();
         }

@@ -32,6 +32,8 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
         };
 
         public const Int32 BATCH_TERMINATING_UPLOAD_STATUS_CODE = 499;
+        public const String PIN_CACHE_MODE_ELEMENT = "pinCache";
+        public const String PIN_CACHE_MODE_ATTIRIBUTE = "mode";
 
         private XmlElement task;
         private Boolean isPartOfBatch;

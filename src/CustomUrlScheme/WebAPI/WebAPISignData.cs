@@ -192,7 +192,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                 }
             }
 
-            ParseOutput(parseMultiOutput: false);
+            ParseOutput(false);
 
             if (NoGUIRequested)
             {
@@ -215,6 +215,40 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             {
                 this.m_LastException = ex;
             }
+        }
+
+        /// <summary>
+        /// A local input is signed where it is; downloaded data is written to a temporary file
+        /// first. A failed download gives a failed result.
+        /// </summary>
+        public override WebAPIBackgroundTaskResult PrepareForProcessing()
+        {
+            try
+            {
+                if (m_LastException != null)
+                {
+                    throw m_LastException;
+                }
+                if (InputType == IOType.Local)
+                {
+                    PreparedLocalDocument = new WebAPIFileInput(Input, System.IO.Path.GetFileName(Input));
+                }
+                else
+                {
+                    string name = Util.ExtractFileName(Input, true, "");
+                    string path = Util.GetTempFile(Util.CreateGUIDString(), Util.ExtractExtension(name));
+                    System.IO.File.WriteAllBytes(path, mData);
+                    PreparedLocalDocument = new WebAPIFileInput(path, name);
+                }
+                Log("Input prepared: " + PreparedLocalDocument.Path);
+                mPrepareResult = new WebAPIBackgroundTaskResult(null);
+            }
+            catch (Exception ex)
+            {
+                LogError("Could not prepare input: " + ex.Message);
+                mPrepareResult = new WebAPIBackgroundTaskResult(ex);
+            }
+            return mPrepareResult;
         }
 
         public override void ReleaseData()
