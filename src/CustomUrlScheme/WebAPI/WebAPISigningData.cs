@@ -52,14 +52,13 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
         }
 
         /// <summary>
-        /// Throws if SigningCertID is null while the cache exists, because Dictionary.TryGetValue
-        /// rejects a null key.
+        /// Null while no certificate ID is set or no storage was found for it.
         /// </summary>
         public TElMemoryCertStorage SigningCertChain
         {
             get
             {
-                if (mCertStorages != null)
+                if (mCertStorages != null && SigningCertID != null)
                 {
                     TElMemoryCertStorage certStorage;
                     if (mCertStorages.TryGetValue(SigningCertID, out certStorage))

@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using SBX509;
+
+namespace LTDClient.Core.Tests
+{
+    /// <summary>
+    /// Test certificates made with openssl: a CA, certificates it issued (qualified for signing
+    /// or sealing, or not qualified), a self-signed one and an expired one.
+    /// </summary>
+    internal static class TestCerts
+    {
+        // qcStatements: QcCompliance and QcType esign (last byte 01) or eseal (02).
+        private const string QC_ESIGN = "DER:301F3008060604008E4601013013060604008E4601063009060704008E46010601";
+        private const string QC_ESEAL = "DER:301F3008060604008E4601013013060604008E4601063009060704008E46010602";
+
+        internal static readonly string Dir = Path.Combine(Path.GetTempPath(), "ltdclient-test-certs-" + Guid.NewGuid().ToString("N"));
+
+        static TestCerts()
+        {
+            Directory.CreateDirectory(Dir);
+            File.WriteAllText(Path.Combine(Dir, "ext.cnf"),
+                "[ca]\nbasicConstraints=critical,CA:true\n" +
+                "[sign]\n1.3.6.1.5.5.7.1.3=" + QC_ESIGN + "\nsubjectAltName=email:ana@example.test\n" +
+                "[seal]\n1.3.6.1.5.5.7.1.3=" + QC_ESEAL + "\n" +
+                "[plain]\nbasicConstraints=CA:false\n");
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj \"/CN=Test CA/O=Test Trust/C=HR\" -extensions ca -config ext.cnf");
+            Issue("ana", "/CN=Ana Test/GN=Ana/SN=Test/O=Org One/OU=Unit One/L=Zagreb/C=HR", "sign");
+            Issue("seal", "/CN=Org One Seal/O=Org One/C=HR", "seal");
+            Issue("plain", "/CN=Plain User/O=Org Two/C=SI", "plain");
+            Issue("fiddler", "/CN=Fiddler Root/O=Org Three", "plain", "ca");
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout self.key -out self.pem -days 30 -subj \"/CN=Self Signed/C=HR\"");
+        }
+
+        private static void Issue(string name, string subject, string extensions, string issuer = "ca")
+        {
+            OpenSsl($"req -newkey rsa:2048 -nodes -keyout {name}.key -out {name}.csr -subj \"{subject}\"");
+            OpenSsl($"x509 -req -in {name}.csr -CA {issuer}.pem -CAkey {issuer}.key -CAcreateserial -out {name}.pem -days 30 -extfile ext.cnf -extensions {extensions}");
+        }
+
+        internal static void OpenSsl(string arguments)
+        {
+            var start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true };
+            using (var process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("openssl " + arguments + ": " + error);
+                }
+            }
+        }
+
+        internal static X509Certificate2 X509(string name) => new X509Certificate2(Path.Combine(Dir, name + ".pem"));
+
+        /// <summary>
+        /// The certificate as the store gives it, tagged with a store name (MY unless given).
+        /// </summary>
+        internal static TElX509Certificate El(string name, string storageName = "MY") =>
+            new TElX509Certificate(X509(name)) { StorageName = storageName };
+
+        /// <summary>
+        /// A PKCS#12 file of the certificate and its key, in the encryption Mono reads.
+        /// </summary>
+        internal static string P12(string name, string password)
+        {
+            OpenSsl($"pkcs12 -export -in {name}.pem -inkey {name}.key -out {name}.p12 -passout pass:{password} -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            return Path.Combine(Dir, name + ".p12");
+        }
+    }
+}
