@@ -277,7 +277,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 				Log($"Got input definitions: { TotalTaskCount } tasks, DOWNLOAD PROCESSING PIPELINE START");
 				if (BatchTasksSequenceDefinition.Count > 0)
 				{
-					while (BatchTasksPreload.Count < mParallelDownloadQueueCapacity && mParallelDownloadIndex < BatchTasksSequenceDefinition.Count && !mCancelled)
+					while (BatchTasksPreload.Count < mParallelDownloadQueueCapacity && mParallelDownloadIndex + 1 < BatchTasksSequenceDefinition.Count && !mCancelled)
 					{
 						DownloadTaskData();
 					}

@@ -653,7 +653,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 
             Util.ApplyProxy(request);
 
-            request.Headers.Add("User-Agent", Common.AppUserAgent);
+            request.UserAgent = Common.AppUserAgent;
             request.Headers.Add("X-LTDC-ID", ID);
             this.Log("GET " + url + "...");
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
@@ -756,7 +756,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                         //WebAPI id
                         wc.Headers.Add("X-LTDC-ID", ID);
                         Log("PUT status " + res + " to " + StatusReceiver + "...");
-                        String responseText = System.Text.Encoding.UTF8.GetString(wc.UploadData(StatusReceiver,
+                        String responseText = System.Text.Encoding.UTF8.GetString(wc.UploadData(StatusReceiver, "PUT",
                             System.Text.Encoding.UTF8.GetBytes(SigLogInfo.DetailedResult.ToString())));
                         Log("Status uploaded.");
                     }
