@@ -30,14 +30,29 @@ namespace LTDClient.Core.Tests
             Issue("ana", "/CN=Ana Test/GN=Ana/SN=Test/O=Org One/OU=Unit One/L=Zagreb/C=HR", "sign");
             Issue("seal", "/CN=Org One Seal/O=Org One/C=HR", "seal");
             Issue("plain", "/CN=Plain User/O=Org Two/C=SI", "plain");
-            Issue("fiddler", "/CN=Fiddler Root/O=Org Three", "plain", "ca");
             OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout self.key -out self.pem -days 30 -subj \"/CN=Self Signed/C=HR\"");
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout fiddler.key -out fiddler.pem -days 30 -subj \"/CN=DO_NOT_TRUST_FiddlerRoot\"");
         }
 
         private static void Issue(string name, string subject, string extensions, string issuer = "ca")
         {
             OpenSsl($"req -newkey rsa:2048 -nodes -keyout {name}.key -out {name}.csr -subj \"{subject}\"");
             OpenSsl($"x509 -req -in {name}.csr -CA {issuer}.pem -CAkey {issuer}.key -CAcreateserial -out {name}.pem -days 30 -extfile ext.cnf -extensions {extensions}");
+        }
+
+        /// <summary>
+        /// Adds the certificate to the user's store of that name, with its private key when asked,
+        /// as Mono's certmgr does.
+        /// </summary>
+        internal static void Import(string name, string store, bool withKey)
+        {
+            OpenSsl($"x509 -in {name}.pem -outform DER -out {name}.cer");
+            var file = withKey ? "-p pw " + store + " " + P12(name, "pw") : store + " " + Path.Combine(Dir, name + ".cer");
+            using (var process = Process.Start(new ProcessStartInfo("certmgr", "-add -c " + file) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+            }
         }
 
         internal static void OpenSsl(string arguments)

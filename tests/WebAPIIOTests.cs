@@ -122,7 +122,7 @@ namespace LTDClient.Core.Tests
             {
                 var data = Signed("<noGUI/>" + Element("output", server.Url + "out", "url") + Element("statusReceiver", server.Url + "status", "url"));
                 var chain = new TElMemoryCertStorage();
-                chain.Add(TestCerts.El("seal"), false);
+                chain.Add(TestCerts.El("self"), false);
                 data.UpdateSigningCertificateChain(chain);
                 Assert.True(data.NoGUICompliant);
 

@@ -170,7 +170,7 @@ namespace LTDClient.Core.Tests
             Assert.Equal(new[] { Resources.Error_WebAPI_NoGUICompliance_SigningCertificateNotSet }, data.NoGUIComplianceErrors);
 
             var chain = new TElMemoryCertStorage();
-            chain.Add(TestCerts.El("ana"), false);
+            chain.Add(TestCerts.El("plain"), false);
             data.UpdateSigningCertificateChain(chain);
             Assert.False(data.NoGUICompliant);
             Assert.Equal(new[] { Resources.Error_WebAPI_NoGUICompliance_OutputNotSet }, data.NoGUIComplianceErrors);
