@@ -198,6 +198,7 @@ namespace LTDClient.Core
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "CertDlg";
             this.Text = "Choose a certificate";
+            this.Load += new System.EventHandler(this.CertDlg_Load);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.CertDlg_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.CertDlg_FormClosed);
             this.contextMenuStripListViewEx1.ResumeLayout(false);

@@ -117,8 +117,15 @@ namespace LTDClient.Core
         {
             Options = options;
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// On opening, the preview image and the list follow the settings made since construction.
+        /// </summary>
+        private void CertDlg_Load(object sender, EventArgs e)
+        {
             LoadVisualSignatureImageFromFile();
-            buttonRefresh_Click(null, null);
+            buttonRefresh_Click(sender, e);
         }
 
         /// <summary>

@@ -616,9 +616,9 @@ namespace LTDClient.Core
 			// The check box configuration is read on every close, whatever the reason.
 			saveTimeStamp = checkBoxImg.GetConf();
             
-            // CloseReason.None together with fCanceled false marks a close that did not come from
-            // the dialog's own cancel path.
-            if (e.CloseReason == CloseReason.None)
+            // A close by the user (the window's close box) that did not come from the dialog's own
+            // cancel path is premature.
+            if (e.CloseReason == CloseReason.UserClosing)
             {
                 if (fCanceled == false)
                 {
