@@ -253,8 +253,9 @@ namespace LTDClient.Core.MSAL
                     Logger.Log("MSLogin was invalid_client");
                     throw new MSALInvalidClientException(e);
                 }
-                // A failure with this HResult is also treated as a cancel from the dialog.
-                if (e.HResult == unchecked((int)0x80131500))
+                // A failure with the HResult of an operation cancelled by the user (ERROR_CANCELLED)
+                // is also treated as a cancel from the dialog.
+                if (e.HResult == unchecked((int)0x800704C7))
                 {
                     Logger.Log("MSLogin was Cancelled by User From dialog");
                     throw new MSALInteractiveLoginCancelledException(e);
