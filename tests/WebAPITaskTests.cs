@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
+using LTDClient.Core.ClassExtensions;
 using LTDClient.Core.CustomUrlScheme.WebAPI;
 using LTDClient.Core.Properties;
 using SBCustomCertStorage;
@@ -174,6 +175,14 @@ namespace LTDClient.Core.Tests
             data.UpdateSigningCertificateChain(chain);
             Assert.False(data.NoGUICompliant);
             Assert.Equal(new[] { Resources.Error_WebAPI_NoGUICompliance_OutputNotSet }, data.NoGUIComplianceErrors);
+
+            // Compliant as it is read: its certificate is in the store and it has an output.
+            Assert.True(CertificateTests.Stores.Value);
+            data = (WebAPISignData)Read("sign", Input("/tmp/a.pdf") + "<noGUI/><output>" + B64("/tmp/out.pdf") + "</output>"
+                + "<certificate id='" + TestCerts.El("ana").CreateCertificateID() + "'/>");
+            Assert.True(data.NoGUICompliant);
+            Assert.False(data.ErrorsAllowed || data.MessagesAllowed || data.WarningsAllowed);
+            Assert.True(data.DetachedWindow);
         }
     }
 }

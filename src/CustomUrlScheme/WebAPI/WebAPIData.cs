@@ -413,7 +413,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 
             protected set
             {
-                if (value && !noGUICompliant)
+                if (value)
                 {
                     this.Log("Job is 'NoGUI' compliant, disabling all visual elements");
                     DetachedWindow = true;
