@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using SBX509;
 
@@ -26,18 +27,36 @@ namespace LTDClient.Core.Tests
                 "[sign]\n1.3.6.1.5.5.7.1.3=" + QC_ESIGN + "\nsubjectAltName=email:ana@example.test\n" +
                 "[seal]\n1.3.6.1.5.5.7.1.3=" + QC_ESEAL + "\n" +
                 "[plain]\nbasicConstraints=CA:false\n");
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj \"/CN=Test CA/O=Test Trust/C=HR\" -extensions ca -config ext.cnf");
+            Key("ca");
+            OpenSsl("req -x509 -key ca.key -out ca.pem -days 30 -subj \"/CN=Test CA/O=Test Trust/C=HR\" -extensions ca -config ext.cnf");
             Issue("ana", "/CN=Ana Test/GN=Ana/SN=Test/O=Org One/OU=Unit One/L=Zagreb/C=HR", "sign");
             Issue("seal", "/CN=Org One Seal/O=Org One/C=HR", "seal");
             Issue("plain", "/CN=Plain User/O=Org Two/C=SI", "plain");
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout self.key -out self.pem -days 30 -subj \"/CN=Self Signed/C=HR\"");
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout fiddler.key -out fiddler.pem -days 30 -subj \"/CN=DO_NOT_TRUST_FiddlerRoot\"");
+            Key("self");
+            OpenSsl("req -x509 -key self.key -out self.pem -days 30 -subj \"/CN=Self Signed/C=HR\"");
+            Key("fiddler");
+            OpenSsl("req -x509 -key fiddler.key -out fiddler.pem -days 30 -subj \"/CN=DO_NOT_TRUST_FiddlerRoot\"");
         }
 
         private static void Issue(string name, string subject, string extensions, string issuer = "ca")
         {
-            OpenSsl($"req -newkey rsa:2048 -nodes -keyout {name}.key -out {name}.csr -subj \"{subject}\"");
+            Key(name);
+            OpenSsl($"req -new -key {name}.key -out {name}.csr -subj \"{subject}\"");
             OpenSsl($"x509 -req -in {name}.csr -CA {issuer}.pem -CAkey {issuer}.key -CAcreateserial -out {name}.pem -days 30 -extfile ext.cnf -extensions {extensions}");
+        }
+
+        /// <summary>
+        /// Draws a 2048-bit key until each of its numbers is stored at full size (256 bytes for the
+        /// modulus and d, 128 for the others): Mono's store keeps no private key with a shorter one.
+        /// </summary>
+        private static void Key(string name)
+        {
+            do
+            {
+                OpenSsl($"genrsa -traditional -out {name}.key 2048");
+            }
+            while (OpenSsl($"asn1parse -in {name}.key").Split('\n').Where(line => line.Contains("INTEGER"))
+                .Select(line => line.Substring(line.LastIndexOf(':') + 1).Trim().Length).Any(hex => hex > 8 && hex != 256 && hex != 512));
         }
 
         /// <summary>
@@ -55,17 +74,19 @@ namespace LTDClient.Core.Tests
             }
         }
 
-        internal static void OpenSsl(string arguments)
+        internal static string OpenSsl(string arguments)
         {
-            var start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true };
+            var start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (var process = Process.Start(start))
             {
+                var output = process.StandardOutput.ReadToEnd();
                 var error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
                     throw new InvalidOperationException("openssl " + arguments + ": " + error);
                 }
+                return output;
             }
         }
 
