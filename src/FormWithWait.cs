@@ -11,8 +11,6 @@ namespace LTDClient.Core
         private Label waitLabel;
         private ProgressBar waitProgressBar;
 
-        public bool IsWaiting { get; private set; }
-
         public void BeginWaiting(string text, bool indeterminateProgress)
         {
             if (waitLabel == null)
@@ -26,7 +24,6 @@ namespace LTDClient.Core
             waitProgressBar.Style = indeterminateProgress ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks;
             waitLabel.Visible = waitProgressBar.Visible = true;
             UseWaitCursor = true;
-            IsWaiting = true;
         }
 
         public void EndWaiting()
@@ -36,7 +33,6 @@ namespace LTDClient.Core
                 waitLabel.Visible = waitProgressBar.Visible = false;
             }
             UseWaitCursor = false;
-            IsWaiting = false;
         }
     }
 }

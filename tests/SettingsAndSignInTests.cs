@@ -9,7 +9,6 @@ using LTDClient.Core.MSAL;
 using Microsoft.Identity.Client;
 using Microsoft.Win32;
 using Xunit;
-using static LTDClient.Core.Tests.WebAPITaskTests;
 
 namespace LTDClient.Core.Tests
 {
@@ -58,19 +57,6 @@ namespace LTDClient.Core.Tests
             var both = PinCache(Constants.Registry.Keys.User.ETOKEN, 0, 30);
             Assert.True(both.FromHKLM && both.Enabled);
             Assert.Equal(5, both.LifeTime);
-        }
-
-        [Fact]
-        public void RevocationOverrideIsReadFromItsElement()
-        {
-            var both = new RevocationCheckSettingsOverride(Xml("<r allow='false' allowFailureWarning='false'/>"));
-            Assert.False(both.Allow);
-            Assert.True(both.AllowFailureWarning);
-            var warning = new RevocationCheckSettingsOverride(Xml("<r allow='yes' allowFailureWarning='False'/>"));
-            Assert.True(warning.Allow);
-            Assert.False(warning.AllowFailureWarning);
-            var none = new RevocationCheckSettingsOverride(Xml("<r/>"));
-            Assert.True(none.Allow && none.AllowFailureWarning);
         }
 
         [Fact]

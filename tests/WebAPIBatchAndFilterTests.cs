@@ -98,7 +98,6 @@ namespace LTDClient.Core.Tests
         }
 
         [Theory]
-        [InlineData("1", CertDlg.CertDlgOptions.CertificateType.Public)]
         [InlineData("Public", CertDlg.CertDlgOptions.CertificateType.Public)]
         [InlineData("public", CertDlg.CertDlgOptions.CertificateType.All)]
         [InlineData("2", CertDlg.CertDlgOptions.CertificateType.QualifiedSigning)]

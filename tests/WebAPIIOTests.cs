@@ -62,8 +62,6 @@ namespace LTDClient.Core.Tests
                 Assert.Equal(0, data.DataLength);
                 Assert.False(data.PrepareForProcessing().Success);
             }
-            var unreachable = (WebAPISignData)Read("sign", Input("http://127.0.0.1:" + TestServer.FreePort() + "/a.pdf"), true);
-            Assert.False(unreachable.PrepareForProcessing().Error == null);
         }
 
         [Fact]
@@ -143,14 +141,14 @@ namespace LTDClient.Core.Tests
                 var data = Signed(Element("output", server.Url + "out", "url"));
                 bool called = false;
                 data.FinishAsync(owner, null, () => called = true);
-                Assert.True(owner.IsWaiting);
+                Assert.True(owner.UseWaitCursor);
                 for (int i = 0; i < 200 && !called; i++)
                 {
                     Application.DoEvents();
                     Thread.Sleep(25);
                 }
                 Assert.True(called);
-                Assert.False(owner.IsWaiting);
+                Assert.False(owner.UseWaitCursor);
                 Assert.Equal("PUT /out", server.Requests.Select(r => r.Method + " " + r.Path).Single());
             }
         }

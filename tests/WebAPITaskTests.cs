@@ -119,17 +119,23 @@ namespace LTDClient.Core.Tests
         [Fact]
         public void ChooseCertTaskReadsItsFormatAndRevocationSettings()
         {
-            var data = Assert.IsType<WebAPIChooseCertData>(Read("choosecert", "<output>" + B64("/tmp/chosen.xml") + "</output>"
-                + "<ChooseCertProperties outputFormat='json'/><RevocationChecling allow='false' allowFailureWarning='false'/>"));
+            WebAPIChooseCertData ChooseCert(string format, string revocation) => Assert.IsType<WebAPIChooseCertData>(Read("choosecert", "<output>"
+                + B64("/tmp/chosen.xml") + "</output><ChooseCertProperties outputFormat='" + format + "'/><RevocationChecling " + revocation + "/>"));
+
+            // The failure warning is read only when the check is allowed.
+            var data = ChooseCert("json", "allow='false' allowFailureWarning='false'");
             Assert.Equal("/tmp/chosen.xml", data.Output);
             Assert.True(data.OutputInJSON);
             Assert.False(data.RevocationCheckSettings.Allow);
             Assert.True(data.RevocationCheckSettings.AllowFailureWarning);
 
-            data = (WebAPIChooseCertData)Read("choosecert", "<output>" + B64("/tmp/chosen.xml") + "</output>"
-                + "<ChooseCertProperties outputFormat='xml'/><RevocationChecling allow='true' allowFailureWarning='false'/>");
+            data = ChooseCert("xml", "allow='yes' allowFailureWarning='False'");
             Assert.False(data.OutputInJSON);
+            Assert.True(data.RevocationCheckSettings.Allow);
             Assert.False(data.RevocationCheckSettings.AllowFailureWarning);
+
+            var none = ChooseCert("xml", "").RevocationCheckSettings;
+            Assert.True(none.Allow && none.AllowFailureWarning);
         }
 
         [Fact]
