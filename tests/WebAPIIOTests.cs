@@ -110,6 +110,18 @@ namespace LTDClient.Core.Tests
                 Assert.Equal("OK", Encoding.UTF8.GetString(requests[1].Body));
                 Assert.Equal("/tmp/in.pdf", requests[1].Headers["X-LTDC-DOC"]);
                 Assert.Equal(data.ID, requests[1].Headers["X-LTDC-ID"]);
+
+                // The signed-in user's name goes with the status only to the trusted host.
+                Common.UserData = new CurrentUserData { Type = CurrentUserData.LoginType.Login602ID, UserName = "ana" };
+                try
+                {
+                    Signed(Element("output", Common.HWEI_URL_PREFIX + "out", "url") + Element("statusReceiver", server.Url + "status", "url")).WriteStatus();
+                    Assert.Null(server.Requests.Last().Headers["Remote-User"]);
+                }
+                finally
+                {
+                    Common.UserData = null;
+                }
             }
         }
 

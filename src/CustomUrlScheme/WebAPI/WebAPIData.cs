@@ -737,10 +737,10 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                     using (WebClientEx wc = new WebClientEx(StatusReceiver))
                     {
                         //Lets attach some additional data for the receiver
-                        //Remote user if its fwd from webapi and its one of HWEI users
+                        //Remote user if its fwd from webapi, the status goes to it too and its one of HWEI users
                         if (Output != null)
                         {
-                            if (Output.StartsWith(Common.HWEI_URL_PREFIX) && Common.UserData != null)
+                            if (Output.StartsWith(Common.HWEI_URL_PREFIX) && StatusReceiver.StartsWith(Common.HWEI_URL_PREFIX) && Common.UserData != null)
                             {
                                 if (Common.UserData.Type == CurrentUserData.LoginType.Login602ID || Common.UserData.Type == CurrentUserData.LoginType.LoginSofa)
                                 {
