@@ -93,6 +93,11 @@ namespace LTDClient.Core.Tests
             Assert.Equal(Document, File.ReadAllBytes(output));
             Assert.Equal("OK", File.ReadAllText(status));
             Assert.Equal(output, data.SigLogInfo.OutputFilePath);
+
+            // With no output the user chooses where to save; a cancelled choice is no success.
+            var unsaved = Signed(Element("statusReceiver", status, "local"));
+            Dialogs.Answering(() => unsaved.Finish(null), form => Dialogs.Click(form, "Cancel"));
+            Assert.Equal("SaveDialogCanceled", File.ReadAllText(status));
         }
 
         [Fact]

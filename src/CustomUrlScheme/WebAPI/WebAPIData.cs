@@ -816,6 +816,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                     }
                     else
                     {
+                        SigLogInfo.DetailedResult = saveResult;
                         SigLogInfo.SetOutputFile(SignedOutputFile, "");
                     }
                         
@@ -832,11 +833,14 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                     catch (Exception e)
                     {
                         LogError("Could not copy output file as requested: " + e.ToString());
-                        DetailedMessage dm = new DetailedMessage(
-                            string.Format(Properties.Resources.Error_SaveToDestination_Path, Output),
-                            Util.CreateErrorTitle(), e.ToString(), DetailedMessage.DMButtons.OK,
-                            MessageBoxIcon.Error);
-                        DialogResult dr = dm.ShowDialog(owner);
+                        if (ErrorsAllowed)
+                        {
+                            DetailedMessage dm = new DetailedMessage(
+                                string.Format(Properties.Resources.Error_SaveToDestination_Path, Output),
+                                Util.CreateErrorTitle(), e.ToString(), DetailedMessage.DMButtons.OK,
+                                MessageBoxIcon.Error);
+                            DialogResult dr = dm.ShowDialog(owner);
+                        }
 
                         Log("User must choose save location...");
                         var saveResult = SaveLocal(owner, SignedOutputFile, defaultName, out savedAs);
@@ -846,6 +850,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                         }
                         else
                         {
+                            SigLogInfo.DetailedResult = saveResult;
                             SigLogInfo.SetOutputFile(SignedOutputFile, "");
                         }
 
