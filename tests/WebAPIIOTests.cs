@@ -246,6 +246,23 @@ namespace LTDClient.Core.Tests
                 Assert.Equal(3, Walk(batch, WebAPIDetailedResult.OK, WebAPIDetailedResult.SaveDialogCanceled, WebAPIDetailedResult.OK).Length);
                 Assert.Equal(WebAPIDetailedResult.BatchResultDoneWithErrors, batch.GetOverallResult());
             }
+
+            // A task released while the list still downloads leaves the others in their order.
+            var released = (WebAPIBatchData)Read("batch", Input(TempFile("list.xml", Encoding.UTF8.GetBytes(BatchList))) + "<cache/>");
+            string first = null;
+            System.Threading.Tasks.Task release = null;
+            released.OnTaskLoadingStart = (sender, data) =>
+            {
+                if (data.Input == "/tmp/two.pdf")
+                {
+                    release = System.Threading.Tasks.Task.Run(() => { first = released.GetNextTask().Data.Input; released.ReleaseTask(); });
+                    release.Wait(1000);
+                }
+            };
+            released.DownloadInput();
+            Assert.True(release.Wait(10000));
+            Assert.Equal(new[] { "/tmp/one.pdf", "/tmp/two.pdf", "/tmp/three.pdf" },
+                new[] { first }.Concat(Walk(released, WebAPIDetailedResult.OK, WebAPIDetailedResult.OK)));
         }
 
         [Fact]

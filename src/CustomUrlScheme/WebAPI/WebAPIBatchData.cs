@@ -422,43 +422,47 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
 		}
 
 		/// <summary>
-		/// Downloads the next Task if the preload queue has room for it
+		/// Downloads the next Task if the preload queue has room for it. The loop of DownloadInput
+		/// and ReleaseTask both call it, one at a time.
 		/// </summary>
 		private void DownloadTaskData()
 		{
-			if (BatchTasksPreload.Count < mParallelDownloadQueueCapacity)
+			lock (BatchTasksPreload)
 			{
-				if (mParallelDownloadIndex + 1 < BatchTasksSequenceDefinition.Count)
+				if (BatchTasksPreload.Count < mParallelDownloadQueueCapacity)
 				{
-					XmlElement task = BatchTasksSequenceDefinition[++mParallelDownloadIndex];
-					Logger.Log($"DOWNLOADING NEXT (#{mParallelDownloadIndex + 1}) ...", Logger.Verbosity.DEFAULT);
-					WebAPITask toEnqueue = new WebAPITask(task, false, true, this);
-					if (toEnqueue.Data == null)
+					if (mParallelDownloadIndex + 1 < BatchTasksSequenceDefinition.Count)
 					{
-						return;
-					}
+						XmlElement task = BatchTasksSequenceDefinition[++mParallelDownloadIndex];
+						Logger.Log($"DOWNLOADING NEXT (#{mParallelDownloadIndex + 1}) ...", Logger.Verbosity.DEFAULT);
+						WebAPITask toEnqueue = new WebAPITask(task, false, true, this);
+						if (toEnqueue.Data == null)
+						{
+							return;
+						}
 
-					OnTaskLoadingStart?.Invoke(this, toEnqueue.Data);
-					if (toEnqueue.Data.InputType == WebAPIData.IOType.URL)
-					{
-						toEnqueue.Data.Download();
-					}
-					else
-					{
-						WebAPIBackgroundTaskResult res = toEnqueue.Data.PrepareForProcessing();
-					}
-					OnTaskLoadingEnd?.Invoke(this, toEnqueue.Data);
-					Logger.Log("CONTINUING Processing probably of finished task #" + toEnqueue.Data.ID, Logger.Verbosity.DEFAULT);
-					BatchTasksPreload.Enqueue(toEnqueue);
+						OnTaskLoadingStart?.Invoke(this, toEnqueue.Data);
+						if (toEnqueue.Data.InputType == WebAPIData.IOType.URL)
+						{
+							toEnqueue.Data.Download();
+						}
+						else
+						{
+							WebAPIBackgroundTaskResult res = toEnqueue.Data.PrepareForProcessing();
+						}
+						OnTaskLoadingEnd?.Invoke(this, toEnqueue.Data);
+						Logger.Log("CONTINUING Processing probably of finished task #" + toEnqueue.Data.ID, Logger.Verbosity.DEFAULT);
+						BatchTasksPreload.Enqueue(toEnqueue);
 
-					DumpLoopState();
-					if (mReportProcessingAvailable && OnTaskDownloaded != null)
-					{
-						mReportProcessingAvailable = false;
-						//notify UI to process
-						OnTaskDownloaded?.Invoke(this, toEnqueue);
-					}
+						DumpLoopState();
+						if (mReportProcessingAvailable && OnTaskDownloaded != null)
+						{
+							mReportProcessingAvailable = false;
+							//notify UI to process
+							OnTaskDownloaded?.Invoke(this, toEnqueue);
+						}
 
+					}
 				}
 			}
 		}
