@@ -614,7 +614,7 @@ namespace LTDClient.Core
             Logger.Log(string.Format(@"CertDlg.CertDlg_FormClosing: CloseReason: {0} DialogResult: {1} canceled: {2}", e.CloseReason, DialogResult, fCanceled), Logger.Verbosity.DEFAULT);
 
 			// The check box configuration is read on every close, whatever the reason.
-			saveTimeStamp = checkBoxImg.GetConf();
+			saveTimeStamp = checkBoxWSTimeStamp.GetConf();
             
             // A close by the user (the window's close box) that did not come from the dialog's own
             // cancel path is premature.
