@@ -406,10 +406,10 @@ namespace LTDClient.Core
         }
         private void PictureBoxSignatureDrawingCanvas_Click(object sender, EventArgs e)
         {
-            var preview = new SignDataPreviewDlg(documentToSignPreview)
+            using (var preview = new SignDataPreviewDlg(documentToSignPreview))
             {
-            };
-            var result = preview.ShowDialog(this);
+                var result = preview.ShowDialog(this);
+            }
         }
         private void comboEx1_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -533,21 +533,22 @@ namespace LTDClient.Core
         void LoadDefaultSignatureImage()
         {
             using (var stream = Util.GetDefaultSignatureImageResourceStream())
+            using (var image = System.Drawing.Image.FromStream(stream))
             {
-                var image = System.Drawing.Image.FromStream(stream);
                 if (image != null)
                 {
                     // GetThumbnailImage is called with a fixed 128×128 size, so an image that is
-                    // not square is stretched. Smaller images are shown as they are.
+                    // not square is stretched. Smaller images are shown as they are. Either way
+                    // the picture box gets a copy that needs neither the stream nor this image.
                     if (image.Width > 128 || image.Height > 128)
                     {
                         var thumb = image.GetThumbnailImage(128,
                             128, () => false, IntPtr.Zero);
-                        pictureBoxSigImg.Image = thumb != null ? thumb : image;
+                        pictureBoxSigImg.Image = thumb != null ? thumb : new Bitmap(image);
                     }
                     else
                     {
-                        pictureBoxSigImg.Image = image;
+                        pictureBoxSigImg.Image = new Bitmap(image);
                     }
                 }
             }
@@ -565,13 +566,15 @@ namespace LTDClient.Core
                     if (File.Exists(imagePath))
                     {
                         using (var stream = File.OpenRead(imagePath))
+                        using (var image = System.Drawing.Image.FromStream(stream))
                         {
-                            var image = System.Drawing.Image.FromStream(stream);
                             if (image != null)
                             {
                                 // Scales the longer side to 68 and keeps the aspect ratio. For
                                 // example, 200×100 gives a factor of 0.34 and a size of 68×34. A
-                                // square image goes to the else branch and becomes 68×68.
+                                // square image goes to the else branch and becomes 68×68. Either
+                                // way the picture box gets a copy that needs neither the stream
+                                // nor this image.
                                 if (image.Width > 68 || image.Height > 68)
                                 {
                                     var imgScaleFactorX = 68d / Math.Max(image.Width, image.Height);
@@ -588,11 +591,11 @@ namespace LTDClient.Core
                                     }
 
                                     var thumb = image.GetThumbnailImage(_X, _Y, () => false, IntPtr.Zero);
-                                    pictureBoxSigImg.Image = thumb != null ? thumb : image;
+                                    pictureBoxSigImg.Image = thumb != null ? thumb : new Bitmap(image);
                                 }
                                 else
                                 {
-                                    pictureBoxSigImg.Image = image;
+                                    pictureBoxSigImg.Image = new Bitmap(image);
                                 }
                             }
                             // Returns even when the image was null, leaving the previous image in
