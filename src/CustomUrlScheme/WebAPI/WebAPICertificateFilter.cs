@@ -29,7 +29,6 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
         public WebAPICertificateFilter(XmlElement node)
         {
             XmlNodeList elementsByTagName;
-            bool flag;
             if (node == null)
             {
                 return;
@@ -57,9 +56,9 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             // Hardware-module use stays allowed unless the attribute parses as a boolean; a value
             // like "no" fails TryParse and changes nothing.
             attribute = node.GetAttribute("HSMAllowed");
-            if (attribute != null && bool.TryParse(attribute, out flag))
+            if (attribute != null && bool.TryParse(attribute, out bool hsmAllowed))
             {
-                this.HSMAllowed = flag;
+                this.HSMAllowed = hsmAllowed;
             }
             // GetElementsByTagName searches all descendants, so only the first Subject element
             // anywhere under the node is used and later ones are ignored.
@@ -155,8 +154,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             }
             if (this.Subject != null)
             {
-                var subjectEvaluate = this.Subject.EvaluateCertificate(cert);
-                if (!subjectEvaluate)
+                if (!this.Subject.EvaluateCertificate(cert))
                 {
                     return false;
                 }
@@ -170,10 +168,10 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                 // BitConverter gives uppercase pairs joined by dashes; removing them turns bytes
                 // 0x0A, 0xFF into "0AFF", so a required serial written as "0aff" or "0A-FF" never
                 // matches.
-                string str = BitConverter.ToString(cert.SerialNumber).Replace("-", "");
-                if (!this.RequiredSerial.Equals(str))
+                string serial = BitConverter.ToString(cert.SerialNumber).Replace("-", "");
+                if (!this.RequiredSerial.Equals(serial))
                 {
-                    Logger.Log(string.Concat(new object[] { "Certificate '", cert.SubjectName.CommonName, "' has a wrong Serial Number ", str, ". Required Serial is ", this.RequiredSerial }), Logger.Verbosity.DEFAULT);
+                    Logger.Log("Certificate '" + cert.SubjectName.CommonName + "' has a wrong Serial Number " + serial + ". Required Serial is " + this.RequiredSerial, Logger.Verbosity.DEFAULT);
                     return false;
                 }
             }
@@ -186,26 +184,16 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
         /// </summary>
         public string GetAsDetailedText()
         {
-            string asDetailedString;
             StringBuilder builder = new StringBuilder();
-            RequiredSubject subject = this.Subject;
-            if (subject == null)
+            string subject = this.Subject?.GetAsDetailedString();
+            if (!string.IsNullOrWhiteSpace(subject))
             {
-                asDetailedString = null;
+                builder.AppendLine(Resources.WebAPICertFilter_Detail_Subject).AppendLine(subject);
             }
-            else
+            string issuer = this.Issuer?.GetAsDetailedString();
+            if (!string.IsNullOrWhiteSpace(issuer))
             {
-                asDetailedString = subject.GetAsDetailedString();
-            }
-            string str = asDetailedString;
-            if (!string.IsNullOrWhiteSpace(str))
-            {
-                builder.AppendLine(Resources.WebAPICertFilter_Detail_Subject).AppendLine(str);
-            }
-            string str2 = this.Issuer?.GetAsDetailedString();
-            if (!string.IsNullOrWhiteSpace(str2))
-            {
-                builder.AppendLine(Resources.WebAPICertFilter_Detail_Issuer).AppendLine(str2);
+                builder.AppendLine(Resources.WebAPICertFilter_Detail_Issuer).AppendLine(issuer);
             }
             if (!string.IsNullOrWhiteSpace(this.RequiredSerial))
             {
@@ -340,50 +328,32 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             /// </summary>
             protected bool EvaluateCertificate(TElX509Certificate cert, bool evalSubject)
             {
-                string value;
                 if (cert == null)
                 {
                     return false;
                 }
-                TName? subject = evalSubject ? cert.SubjectName : cert.IssuerName;
+                TName? name = evalSubject ? cert.SubjectName : cert.IssuerName;
                 TElRelativeDistinguishedName rdn = evalSubject ? cert.SubjectRDN : cert.IssuerRDN;
                 string type = evalSubject ? "Subject" : "Issuer";
                 if (!string.IsNullOrEmpty(this.C))
                 {
-                    if (subject?.Country != null)
-                    {
-                        value = subject.GetValueOrDefault().Country;
-                    }
-                    else
-                    {
-                        value = null;
-                    }
-                    string str = value;
+                    string country = name?.Country;
                     // Country must match in full, ignoring case; every other field only has to
                     // contain the required text, so a CN of "Ann" also matches "Joanna".
-                    if ((str == null) || !str.EqualsIgnoreCase(this.C))
+                    if ((country == null) || !country.EqualsIgnoreCase(this.C))
                     {
-                        Logger.Log(string.Format("{0} '{1}' has a wrong C '{2}'. Required C is '{3}'.", new object[] { type, ((TName)subject).CommonName, str, this.C }), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} '{1}' has a wrong C '{2}'. Required C is '{3}'.", type, name?.CommonName, country, this.C), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
                 if (!string.IsNullOrEmpty(this.CN))
                 {
-                    string commonName;
-                    if (subject != null)
-                    {
-                        commonName = ((TName)subject).CommonName;
-                    }
-                    else
-                    {
-                        commonName = null;
-                    }
-                    string str3 = commonName;
+                    string commonName = name?.CommonName;
                     // A field missing from the certificate counts as a failure whenever that field
                     // is required.
-                    if ((str3 == null) || !str3.ToLower().Contains(this.CN.ToLower()))
+                    if ((commonName == null) || !commonName.ToLower().Contains(this.CN.ToLower()))
                     {
-                        Logger.Log(string.Format("{0} has a wrong CN '{1}'. Required CN contains '{2}'.", type, str3, this.CN), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} has a wrong CN '{1}'. Required CN contains '{2}'.", type, commonName, this.CN), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
@@ -391,64 +361,37 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                 {
                     // Given name and surname are read from the RDN by OID, since the name
                     // structure used for the other fields is not used for them here.
-                    string str4 = rdn?.GetFirstStringValueByOID(__Global.SB_CERT_OID_GIVEN_NAME);
-                    if ((str4 == null) || !str4.ToLower().Contains(this.GN.ToLower()))
+                    string givenName = rdn?.GetFirstStringValueByOID(__Global.SB_CERT_OID_GIVEN_NAME);
+                    if ((givenName == null) || !givenName.ToLower().Contains(this.GN.ToLower()))
                     {
-                        Logger.Log(string.Format("{0} '{1}' has a wrong GN '{2}'. Required GN are(is) '{3}'.", new object[] { type, subject?.CommonName, str4, this.GN }), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} '{1}' has a wrong GN '{2}'. Required GN are(is) '{3}'.", type, name?.CommonName, givenName, this.GN), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
                 if (!string.IsNullOrEmpty(this.L))
                 {
-                    string locality;
-                    if (subject != null)
+                    string locality = name?.Locality;
+                    if ((locality == null) || !locality.ToLower().Contains(this.L.ToLower()))
                     {
-                        locality = ((TName)subject).Locality;
-                    }
-                    else
-                    {
-                        locality = null;
-                    }
-                    string str5 = locality;
-                    if ((str5 == null) || !str5.ToLower().Contains(this.L.ToLower()))
-                    {
-                        Logger.Log(string.Format("{0} '{1}' has a wrong L '{2}'. Required L is '{3}'.", new object[] { type, subject?.CommonName, str5, this.L }), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} '{1}' has a wrong L '{2}'. Required L is '{3}'.", type, name?.CommonName, locality, this.L), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
                 if (!string.IsNullOrEmpty(this.O))
                 {
-                    string str6;
-                    if (subject != null)
+                    string organization = name?.Organization;
+                    if ((organization == null) || !organization.ToLower().Contains(this.O.ToLower()))
                     {
-                        str6 = ((TName)subject).Organization;
-                    }
-                    else
-                    {
-                        str6 = null;
-                    }
-                    string str7 = str6;
-                    if ((str7 == null) || !str7.ToLower().Contains(this.O.ToLower()))
-                    {
-                        Logger.Log(string.Format("{0} '{1}' has a wrong O '{2}'. Required O is '{3}'.", new object[] { type, subject?.CommonName, str7, this.O }), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} '{1}' has a wrong O '{2}'. Required O is '{3}'.", type, name?.CommonName, organization, this.O), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
                 if (!string.IsNullOrEmpty(this.OU))
                 {
-                    string organizationUnit;
-                    if (subject != null)
+                    string organizationUnit = name?.OrganizationUnit;
+                    if ((organizationUnit == null) || !organizationUnit.ToLower().Contains(this.OU.ToLower()))
                     {
-                        organizationUnit = ((TName)subject).OrganizationUnit;
-                    }
-                    else
-                    {
-                        organizationUnit = null;
-                    }
-                    string str8 = organizationUnit;
-                    if ((str8 == null) || !str8.ToLower().Contains(this.OU.ToLower()))
-                    {
-                        Logger.Log(string.Format("{0} '{1}' has a wrong OU '{2}'. Required OU is '{3}'.", new object[] { type, subject?.CommonName, str8, this.OU }), Logger.Verbosity.DEFAULT);
+                        Logger.Log(string.Format("{0} '{1}' has a wrong OU '{2}'. Required OU is '{3}'.", type, name?.CommonName, organizationUnit, this.OU), Logger.Verbosity.DEFAULT);
                         return false;
                     }
                 }
@@ -459,13 +402,13 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
                     return true;
                 }
 
-                var str9 = rdn?.GetFirstStringValueByOID(__Global.SB_CERT_OID_SURNAME);
-                if ((str9 != null) && str9.ToLower().Contains(this.SN.ToLower()))
+                var surname = rdn?.GetFirstStringValueByOID(__Global.SB_CERT_OID_SURNAME);
+                if ((surname != null) && surname.ToLower().Contains(this.SN.ToLower()))
                 {
                     return true;
                 }
 
-                Logger.Log(string.Format("{0} '{1}' has a wrong SN '{2}'. Required SN is '{3}'.", type, subject?.CommonName, str9, this.SN), Logger.Verbosity.DEFAULT);
+                Logger.Log(string.Format("{0} '{1}' has a wrong SN '{2}'. Required SN is '{3}'.", type, name?.CommonName, surname, this.SN), Logger.Verbosity.DEFAULT);
                 return false;
             }
 
