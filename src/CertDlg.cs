@@ -112,8 +112,7 @@ namespace LTDClient.Core
                 // The expiry date is converted to local time before it is compared with
                 // DateTime.Now, which is also local. A certificate that expires at this very
                 // moment still passes, since only a strictly earlier date rejects.
-                var validTo = cert.ValidTo;
-                validTo = validTo.ToLocalTime();
+                var validTo = cert.ValidTo.ToLocalTime();
                 if (validTo.CompareTo(DateTime.Now) < 0)
                 {
 					Util.LogCertificateExclusionReason(cert, "Exceeded validity period");
@@ -359,13 +358,10 @@ namespace LTDClient.Core
         }
         private void checkBoxImg_CheckedChanged(object sender, EventArgs e)
         {
-            var checkBoxImgChecked = checkBoxImg.Checked;
             // The image picker and the disable-image box are usable only when an image is enabled
             // and the image is not locked. The picture preview uses AllowImageChange instead of
             // the lock.
-            var buttonSigImageFileSelectEnabled = checkBoxImgChecked && !TEMPORARY_API_PARAMETER_lockedSigImage;
-            var buttonSigImageFileSelect = this.buttonSigImageFileSelect;
-            var checkBoxSigDisableImg = this.checkBoxSigDisableImg;
+            var buttonSigImageFileSelectEnabled = checkBoxImg.Checked && !TEMPORARY_API_PARAMETER_lockedSigImage;
             buttonSigImageFileSelect.Enabled = buttonSigImageFileSelectEnabled;
             checkBoxSigDisableImg.Enabled = buttonSigImageFileSelectEnabled;
             this.pictureBoxSigImg.Enabled = checkBoxImg.Checked && Options.AllowImageChange;
@@ -408,7 +404,7 @@ namespace LTDClient.Core
         {
             using (var preview = new SignDataPreviewDlg(documentToSignPreview))
             {
-                var result = preview.ShowDialog(this);
+                preview.ShowDialog(this);
             }
         }
         private void comboEx1_SelectedIndexChanged(object sender, EventArgs e)
@@ -472,26 +468,25 @@ namespace LTDClient.Core
             {
                 return;
             }
-            var cert = listViewEx1.SelectedItems[0];
-            if (cert == null || cert.Tag == null)
+            var item = listViewEx1.SelectedItems[0];
+            if (item == null || item.Tag == null)
             {
                 Logger.Log(@"cert null", Logger.Verbosity.DEFAULT);
-                var result = Util.ShowMessage(this, Properties.Resources.Error_CertDlg_EmptyTag, Properties.Resources.Error, MessageBoxButtons.OK,
+                Util.ShowMessage(this, Properties.Resources.Error_CertDlg_EmptyTag, Properties.Resources.Error, MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
                 return;
             }
-            TElX509Certificate tag = null;
             // A list item's Tag is either a local TElX509Certificate or a PKCS11CertInfo2. A
             // PKCS11CertInfo2 is converted before the details are shown. Any other Tag type is
             // ignored silently.
-            if ((tag = cert.Tag as TElX509Certificate) != null)
+            if (item.Tag is TElX509Certificate tag)
             {
                 Util.DisplaySystemCertInfo(this, tag);
                 return;
             }
-            else if (cert.Tag is PKCS11CertInfo2)
+            else if (item.Tag is PKCS11CertInfo2 hsmCertInfo)
             {
-                Util.DisplaySystemCertInfo(this, HSMWebServiceEx.GetTElX509Certificate(cert.Tag as PKCS11CertInfo2));
+                Util.DisplaySystemCertInfo(this, HSMWebServiceEx.GetTElX509Certificate(hsmCertInfo));
             }
         }
         /// <summary>
@@ -578,19 +573,19 @@ namespace LTDClient.Core
                                 if (image.Width > 68 || image.Height > 68)
                                 {
                                     var imgScaleFactorX = 68d / Math.Max(image.Width, image.Height);
-                                    int _X, _Y;
+                                    int width, height;
                                     if (image.Width > image.Height)
                                     {
-                                        _X = 68;
-                                        _Y = (int)(((double)image.Height) * imgScaleFactorX);
+                                        width = 68;
+                                        height = (int)(image.Height * imgScaleFactorX);
                                     }
                                     else
                                     {
-                                        _Y = 68;
-                                        _X = (int)(((double)image.Width) * imgScaleFactorX);
+                                        height = 68;
+                                        width = (int)(image.Width * imgScaleFactorX);
                                     }
 
-                                    var thumb = image.GetThumbnailImage(_X, _Y, () => false, IntPtr.Zero);
+                                    var thumb = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
                                     pictureBoxSigImg.Image = thumb != null ? thumb : new Bitmap(image);
                                 }
                                 else

@@ -397,7 +397,7 @@ namespace LTDClient.Core
         {
             get
             {
-                if ((m_x509Certificate as HSMCertificate) is HSMCertificate c)
+                if (m_x509Certificate is HSMCertificate c)
                     return c.LocalizedStatus;
 
                 return string.Empty;
@@ -411,7 +411,7 @@ namespace LTDClient.Core
         {
             get
             {
-                if ((m_x509Certificate as HSMCertificate) is HSMCertificate c && !string.IsNullOrEmpty(c.Alias))
+                if (m_x509Certificate is HSMCertificate c && !string.IsNullOrEmpty(c.Alias))
                     return c.Alias;
 
                 return string.Empty;
@@ -425,7 +425,7 @@ namespace LTDClient.Core
         {
             get
             {
-                if ((m_x509Certificate as HSMCertificate) is HSMCertificate c)
+                if (m_x509Certificate is HSMCertificate c)
                     return c.AuthMode;
 
                 return HSMCertificate.EAuthMode.PIN;
@@ -439,7 +439,7 @@ namespace LTDClient.Core
         {
             get
             {
-                if ((m_x509Certificate as HSMCertificate) is HSMCertificate c)
+                if (m_x509Certificate is HSMCertificate c)
                 {
                     if (c.AuthMode == HSMCertificate.EAuthMode.KEY602)
                         return Resources.HSM_AuthMode_602Key;
@@ -562,7 +562,7 @@ namespace LTDClient.Core
             {
                 // The HSM check must come before the plain X509 branch, because HSMCertificate is
                 // also an X509Certificate2.
-                if ((m_x509Certificate as HSMCertificate) is HSMCertificate cert)
+                if (m_x509Certificate is HSMCertificate cert)
                     return cert.ProviderName;
                 else if (m_x509Certificate != null)
                     return m_x509Certificate.GetProviderName();
