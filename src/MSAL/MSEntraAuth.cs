@@ -243,12 +243,12 @@ namespace LTDClient.Core.MSAL
                 // A user cancel and an invalid_client error are wrapped in their own exception
                 // types so callers can tell them apart. Every other failure is rethrown as it
                 // came.
-                if (e is MsalClientException msal && "authentication_canceled".Equals(msal.ErrorCode))
+                if (e is MsalClientException msalClient && "authentication_canceled".Equals(msalClient.ErrorCode))
                 {
                     Logger.Log("MSLogin was Cancelled by User From dialog");
                     throw new MSALInteractiveLoginCancelledException(e);
                 }
-                if (e is MsalServiceException msal1 && "invalid_client".Equals(msal1.ErrorCode))
+                if (e is MsalServiceException msalService && "invalid_client".Equals(msalService.ErrorCode))
                 {
                     Logger.Log("MSLogin was invalid_client");
                     throw new MSALInvalidClientException(e);

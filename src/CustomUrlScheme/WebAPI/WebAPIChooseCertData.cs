@@ -16,20 +16,20 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
         public WebAPIChooseCertData(XmlElement task, bool isPartOfBatch, WebAPIBatchData parent) : base(task, isPartOfBatch, parent)
         {
             base.ParseOutput(true);
-            XmlElement firstChildWithName = task.GetFirstChildWithName("ChooseCertProperties");
-            if (firstChildWithName != null)
+            XmlElement chooseCertProperties = task.GetFirstChildWithName("ChooseCertProperties");
+            if (chooseCertProperties != null)
             {
-                string attribute = firstChildWithName.GetAttribute("outputFormat");
+                string outputFormat = chooseCertProperties.GetAttribute("outputFormat");
                 // Any value other than "JSON" in any letter case, or a missing attribute, leaves
                 // the output format as non-JSON.
-                this.OutputInJSON = "JSON".Equals(attribute, StringComparison.OrdinalIgnoreCase);
+                this.OutputInJSON = "JSON".Equals(outputFormat, StringComparison.OrdinalIgnoreCase);
             }
             // The element name is matched exactly as written here, so a request must spell it the
             // same way for the revocation settings to be read.
-            XmlElement element3 = task.GetFirstChildWithName("RevocationChecling");
-            if (element3 != null)
+            XmlElement revocationChecking = task.GetFirstChildWithName("RevocationChecling");
+            if (revocationChecking != null)
             {
-                this.RevocationCheckSettings = new RevocationCheckSettingsOverride(element3);
+                this.RevocationCheckSettings = new RevocationCheckSettingsOverride(revocationChecking);
             }
         }
 

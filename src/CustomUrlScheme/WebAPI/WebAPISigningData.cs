@@ -340,7 +340,7 @@ namespace LTDClient.Core.CustomUrlScheme.WebAPI
             mCertStorages.Add(_SigningCertID, certStorage);
 
             // Rechecks now that a certificate is available, so NoGUICompliant is updated.
-            bool X = CheckNoGUICompliance();
+            CheckNoGUICompliance();
         }
 
         /// <summary>
